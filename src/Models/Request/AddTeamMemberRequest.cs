@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Lorvomex.PL.InEwi.Client.Models.Request
+{
+    /// <summary>
+    /// Serialized as-is, so unset properties are sent as JSON null rather than omitted.
+    /// </summary>
+    public class AddTeamMemberRequest
+    {
+        [JsonProperty("firstName")]
+        public string FirstName { get; set; }
+
+        [JsonProperty("surname")]
+        public string Surname { get; set; }
+
+        [JsonProperty("email")]
+        public string Email { get; set; }
+
+        [JsonProperty("tagIds")]
+        public List<Guid> TagsIds { get; set; }
+
+        [JsonProperty("roleId")]
+        public string RoleId { get; set; }
+
+        [JsonProperty("defaultWorkPositionId")]
+        public Guid? DefaultWorkPositionId { get; set; }
+
+        [JsonProperty("customEmployeeId")]
+        public string CustomEmployeeId { get; set; }
+    }
+}
