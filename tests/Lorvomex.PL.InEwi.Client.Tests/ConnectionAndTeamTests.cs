@@ -81,9 +81,8 @@ namespace Lorvomex.PL.InEwi.Client.Tests
         public async Task TeamCalls_DuplicateIdOrEmail_RaiseApiExceptionWithPolishMessage()
         {
             var team = Api.Team(Api.StartStub());
-            await team.AddTeamMemberAsync(new AddTeamMemberRequest { FirstName = "Anna", Surname = "Nowak", Email = "anna@firma.pl", CustomEmployeeId = "1" });
-            await team.AddTeamMemberAsync(new AddTeamMemberRequest { FirstName = "Jan", Surname = "Nowak", CustomEmployeeId = "2" });
-            var jan = Assert.Single((await team.GetTeamMembersAsync(search: "Jan")).Members);
+            await Api.AddMemberAsync(team, "1", "Anna", "Nowak", "anna@firma.pl");
+            var jan = await Api.AddMemberAsync(team, "2", "Jan", "Nowak");
 
             var duplicateId = await Assert.ThrowsAsync<InEwiApiException>(() => team.AddTeamMemberAsync(
                 new AddTeamMemberRequest { FirstName = "Ewa", Surname = "Nowak", CustomEmployeeId = "1" }));
@@ -91,7 +90,7 @@ namespace Lorvomex.PL.InEwi.Client.Tests
             Assert.Equal("Błąd walidacji: customEmployeeId: Pracownik o tym identyfikatorze już istnieje w InEwi", duplicateId.Message);
 
             var duplicateEmail = await Assert.ThrowsAsync<InEwiApiException>(() => team.UpdateTeamMemberAsync(
-                jan.Id, new UpdateTeamMemberRequest { Email = "anna@firma.pl" }));
+                jan, new UpdateTeamMemberRequest { Email = "anna@firma.pl" }));
             Assert.Equal(HttpStatusCode.BadRequest, duplicateEmail.StatusCode);
             Assert.Equal("Błąd walidacji: email: Podany adres e-mail jest już używany przez innego pracownika w InEwi", duplicateEmail.Message);
         }

@@ -6,6 +6,7 @@ using Lorvomex.PL.InEwi.Client.Extensions;
 using Lorvomex.PL.InEwi.Client.Interfaces;
 using Lorvomex.PL.InEwi.Client.Interfaces.Repositories;
 using Lorvomex.PL.InEwi.Client.Interop;
+using Lorvomex.PL.InEwi.Client.Models.Request;
 using Lorvomex.PL.InEwi.Client.Models.Sync;
 using Lorvomex.PL.InEwi.Client.Services.Api;
 using Unity;
@@ -57,6 +58,15 @@ namespace Lorvomex.PL.InEwi.Client.Tests
             var team = new InEwiTeamService(log ?? new DelphiSyncLogRepository());
             team.Initialize(Settings(url));
             return team;
+        }
+
+        /// <summary>
+        /// Adds a member straight to the replacement and returns the GUID it was given.
+        /// </summary>
+        public static async Task<Guid> AddMemberAsync(InEwiTeamService team, string customEmployeeId, string firstName, string surname, string? email = null)
+        {
+            await team.AddTeamMemberAsync(new AddTeamMemberRequest { FirstName = firstName, Surname = surname, Email = email, CustomEmployeeId = customEmployeeId });
+            return (await team.GetTeamMembersAsync()).Members.Single(m => m.CustomEmployeeId == customEmployeeId).Id;
         }
     }
 
