@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using Lorvomex.PL.InEwi.Client.Configuration;
 using Lorvomex.PL.InEwi.Client.Extensions;
 using Lorvomex.PL.InEwi.Client.Interfaces;
@@ -98,5 +99,42 @@ namespace Lorvomex.PL.InEwi.Client.Tests
 
         public void Add(int id, SyncAction action, string imie, string nazwisko, string? email = null) =>
             Employees.AddItem(new EmployeeSyncItem { IdPracownika = id, Action = action, Imie = imie, Nazwisko = nazwisko, Email = email });
+    }
+
+    /// <summary>
+    /// A short-lived HTTP listener on a free 127.0.0.1 port that answers each GET with the next
+    /// scripted status and body, and counts the requests.
+    /// </summary>
+    internal sealed class ScriptedServer
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        public int Requests;
+
+        public ScriptedServer(params (int Status, string Body)[] answers)
+        {
+            _listener.Start();
+            Url = $"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}";
+            _ = Task.Run(async () =>
+            {
+                foreach (var (status, body) in answers)
+                {
+                    using var client = await _listener.AcceptTcpClientAsync();
+                    var stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
+                    {
+                    }
+
+                    Interlocked.Increment(ref Requests);
+                    var content = Encoding.UTF8.GetBytes(body);
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 {status} Scripted\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n"));
+                    await stream.WriteAsync(content);
+                }
+
+                _listener.Stop();
+            });
+        }
+
+        public string Url { get; }
     }
 }
