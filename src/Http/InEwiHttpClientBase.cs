@@ -38,9 +38,9 @@ namespace Lorvomex.PL.InEwi.Client.Http
         };
         private static string TranslateErrorMessage(string message)
         {
-            // Null or blank is returned unchanged, which lets the ?? chain in the error path fall
-            // through to the next source.
-            if (string.IsNullOrWhiteSpace(message)) return message;
+            // Null or blank returns null, which lets the ?? chain in the error path fall through to
+            // the next source.
+            if (string.IsNullOrWhiteSpace(message)) return null;
             foreach (var translation in ErrorTranslations)
             {
                 // Case-insensitive substring match, so extra text around the key still translates.
@@ -57,7 +57,7 @@ namespace Lorvomex.PL.InEwi.Client.Http
 
         public void Initialize(InEwiConnectionSettings settings)
         {
-            // Calling this again replaces the client without disposing the old one.
+            // Calling this again disposes the old client once the new settings are valid.
             _settings = settings ?? throw new ArgumentNullException(nameof(settings));
 
             if (string.IsNullOrWhiteSpace(settings.BaseUrl))
@@ -69,6 +69,7 @@ namespace Lorvomex.PL.InEwi.Client.Http
             // ORed in so existing protocols stay enabled and TLS 1.2 is added process-wide.
             System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
 
+            _httpClient?.Dispose();
             var handler = new ApiKeyAuthHandler(settings.ApiKey);
             _httpClient = new HttpClient(handler)
             {
@@ -195,6 +196,7 @@ namespace Lorvomex.PL.InEwi.Client.Http
                 // error path.
                 if (!IsRetryableStatusCode((int)lastResponse.StatusCode) || attempt == maxRetries)
                     return lastResponse;
+                lastResponse.Dispose();
 
                 // Backoff doubles each time: 1 s, 2 s, 4 s for attempts 0 to 2. The delay ignores
                 // the cancellation token.
