@@ -240,7 +240,7 @@ namespace Lorvomex.PL.InEwi.Client.Http
                 }
 
                 var message = FormatValidationMessage(details, responseBody);
-                throw new InEwiApiException(response.StatusCode, message, (ProblemDetails)details);
+                throw new InEwiApiException(response.StatusCode, message, details);
             }
 
             ProblemDetails problemDetails = null;
