@@ -9,7 +9,7 @@ using Xunit;
 namespace Lorvomex.PL.InEwi.Client.Tests
 {
     /// <summary>
-    /// J1 (connection test) and J5 (team calls) against the InEwi replacement.
+    /// The connection test and the team calls against the InEwi replacement.
     /// </summary>
     public class ConnectionAndTeamTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Lorvomex.PL.InEwi.Client.Tests
 {
     /// <summary>
-    /// J6: the four host stores of src/Interop, called as the host calls them.
+    /// The four host stores of src/Interop, called as the host calls them.
     /// </summary>
     public class HostStoreTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Lorvomex.PL.InEwi.Client.Tests
 {
     /// <summary>
-    /// J2, J3, J4 (RunSync through the host's Unity container) and J7 (reading a sync result).
+    /// RunSync through the host's Unity container, and reading a sync result.
     /// </summary>
     public class SyncTests
     {
