@@ -20,7 +20,7 @@ namespace Lorvomex.PL.InEwi.Client.Http
     public abstract class InEwiHttpClientBase
     {
         /// <summary>
-        /// Timeout, rate-limit and server errors are treated as passing and retried; all other
+        /// Timeout, rate-limit and server errors are treated as transient and retried; all other
         /// codes return at once.
         /// </summary>
         private static readonly int[] RetryableStatusCodes = { 408, 429, 500, 502, 503, 504 };
